@@ -1,0 +1,8 @@
+namespace COM.Standalone.NET.Common.Libraries.Installer
+{
+    public class InstallerStub
+    {
+
+
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using static COM.Standalone.NET.Impresiones.Libraries.Business.Util;
+
+namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
+{
+    /// <summary>
+    /// Document viewer whose own print button disables itself once pressed.
+    /// </summary>
+    public class CustomDocumentViewer : DocumentViewer
+    {
+        protected override void OnPrintCommand()
+        {
+            // Disabled before the base print call, so a second click during the print dialog
+            // cannot start another job.
+            FindChild<Button>(this, "PrintButton").IsEnabled = false;
+
+            base.OnPrintCommand();
+        }
+    }
+}
