@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 namespace COM.Standalone.NET.Common.Libraries.Installer
 {
     [RunInstallerAttribute(true)]
-    public class InstallerClass : Installer
+    public class InstallerClass : System.Configuration.Install.Installer
     {
         private const string _BATFILENAME = "COM.Standalone.ImpresionRunt.bat";
         private const string _EXEFILENAME = "COM.Standalone.NET.Common.WindowsForms.BridgeRuntApp.exe";
@@ -186,7 +186,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
             }
             catch (Exception exception)
             {
-                LogControl.RegisterLogFile("(Excepcion en el Instalador - ERROR)=> " + exception.ToString() + " (Stack Trace)=> " + exception.StackTrace.ToString(), LogControl.LogTypeMessagesEnum.ERROR);//Log de error
+                LogControl.RegisterLogFile("(Excepcion en el Instalador - ERROR)=> " + exception.ToString() + " (Stack Trace)=> " + exception.StackTrace.ToString(), LogControl.LogTypeMessagesEnum.Error);//Log de error
                 throw;
             }
         }

@@ -76,7 +76,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                     cbImpresoras.SelectedValuePath = "Impresora";
                     switch (_previewEntity.TipoImpresion)
                     {
-                        case TipoImpresionEnum.Manual:
+                        case TipoImpresionEnum.IMPRESORAS_SUGERIDAS:
                             // SelectedIndex 0 on an empty list leaves nothing selected, and
                             // SelectedValue.ToString() in the print handler then throws.
                             cbImpresoras.ItemsSource = _previewEntity.Impresoras;
@@ -87,7 +87,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
 
                             LoadDocumentViewer(_previewEntity.File);
                             break;
-                        case TipoImpresionEnum.Directa:
+                        case TipoImpresionEnum.TODOS_LOS_PERMISOS:
                             // Direct printing relies on the viewer's own print button, so the
                             // custom printer picker is hidden.
                             btnAccion.Visibility = Visibility.Hidden;
@@ -96,7 +96,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
 
                             LoadDocumentViewer(_previewEntity.File);
                             break;
-                        case TipoImpresionEnum.InstalledManual:
+                        case TipoImpresionEnum.IMPRESORAS_LOCALES:
                             // Installed printers are added to Items, not ItemsSource, since
                             // ItemsSource is never set in this case.
                             PopulateInstalledPrintersCombo();
@@ -107,11 +107,11 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
 
                             LoadDocumentViewer(_previewEntity.File);
                             break;
-                        case TipoImpresionEnum.Venal:
+                        case TipoImpresionEnum.ESPECIES_VENALES:
                             printButton.Visibility = Visibility.Collapsed;
                             copyButton.Visibility = Visibility.Collapsed;
 
-                            // Venal selects by Id, because the print handler parses the Id for
+                            // ESPECIES_VENALES selects by Id, because the print handler parses the Id for
                             // solicitudId and docuImpre.
                             cbImpresoras.SelectedValuePath = "Id";
                             cbImpresoras.ItemsSource = _previewEntity.Impresoras;
@@ -171,7 +171,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
             {
                 switch (tipoImpresion)
                 {
-                    case TipoImpresionEnum.Venal:
+                    case TipoImpresionEnum.ESPECIES_VENALES:
                         this.Cursor = System.Windows.Input.Cursors.Wait;
                         impresora = cbImpresoras.Text;
 
@@ -267,7 +267,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                         // notification still leaves the print sent but reports failure.
                         using (PdfDocument pdfDocument = PdfDocument.Load(new MemoryStream(_previewEntity.File)))
                         {
-                            // Manual and InstalledManual both have Impresora as their
+                            // IMPRESORAS_SUGERIDAS and IMPRESORAS_LOCALES both have Impresora as their
                             // SelectedValuePath, so this is the printer name.
                             impresora = cbImpresoras.SelectedValue.ToString();
                             PrintGemBox(pdfDocument, impresora);
@@ -275,7 +275,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
 
                         switch (tipoImpresion)
                         {
-                            case TipoImpresionEnum.Manual:
+                            case TipoImpresionEnum.IMPRESORAS_SUGERIDAS:
                                 impresora = cbImpresoras.Text;
                                 Proxy<string, ImpresoraEntityOUT>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"].ToString(), new ImpresoraEntityOUT()
                                 {
@@ -284,7 +284,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                                 }, Seguridad.GetBearerToken());
                                 break;
                             default:
-                                // For Directa and InstalledManual the first printer passed in at
+                                // For TODOS_LOS_PERMISOS and IMPRESORAS_LOCALES the first printer passed in at
                                 // launch is sent. If that list is null this throws after printing.
                                 Proxy<string, ImpresoraEntityOUT>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"].ToString(), _previewEntity.Impresoras.FirstOrDefault(), Seguridad.GetBearerToken());
                                 break;
