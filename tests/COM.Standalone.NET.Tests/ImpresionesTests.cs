@@ -9,11 +9,14 @@ using COM.Standalone.NET.Impresiones.WPF.PrintPreview;
 using Newtonsoft.Json;
 using Xunit;
 
+// Las pruebas buscan archivos temporales nuevos, así que no corren a la vez
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace COM.Standalone.NET.Tests
 {
     public class ImpresionesTests
     {
-        private static string[] ArchivosTemporales()
+        internal static string[] ArchivosTemporales()
         {
             return Directory.GetFiles(Path.GetTempPath()).Where(f => Guid.TryParse(Path.GetFileName(f), out _)).ToArray();
         }

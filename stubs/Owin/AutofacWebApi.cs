@@ -1,0 +1,77 @@
+// Stand-in for Autofac.Owin and Microsoft.AspNet.WebApi.Owin: a lifetime scope of the container for
+// each request, and Web API's own HttpServer serving the requests that reach it.
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Web.Http;
+using Autofac;
+using Owin;
+
+namespace Autofac.Integration.Owin
+{
+    public static class AutofacAppBuilderExtensions
+    {
+        /// <summary>
+        /// Clave del entorno donde queda el alcance de la petición
+        /// </summary>
+        public const string LifetimeScopeKey = "autofac:OwinLifetimeScope";
+
+        /// <summary>
+        /// Abre un alcance del contenedor por petición y lo libera cuando la petición termina
+        /// </summary>
+        public static IAppBuilder UseAutofacMiddleware(this IAppBuilder app, ILifetimeScope container)
+        {
+            return app.Use(async (contexto, siguiente) =>
+            {
+                using (ILifetimeScope alcance = container.BeginLifetimeScope())
+                {
+                    contexto.Environment[LifetimeScopeKey] = alcance;
+                    await siguiente();
+                }
+            });
+        }
+    }
+}
+
+namespace Owin
+{
+    public static class WebApiAppBuilderExtensions
+    {
+        /// <summary>
+        /// Entrega cada petición al HttpServer de Web API con esa configuración y escribe su
+        /// estado, encabezados y cuerpo en la respuesta
+        /// </summary>
+        public static IAppBuilder UseWebApi(this IAppBuilder app, HttpConfiguration configuration)
+        {
+            HttpMessageInvoker servidor = new HttpMessageInvoker(new HttpServer(configuration));
+            return app.Use(async (contexto, siguiente) =>
+            {
+                HttpListenerRequest entrada = contexto.Request;
+                HttpRequestMessage peticion = new HttpRequestMessage(new HttpMethod(entrada.HttpMethod), entrada.Url)
+                {
+                    Content = new StreamContent(entrada.InputStream)
+                };
+                foreach (string nombre in entrada.Headers.AllKeys)
+                {
+                    if (!peticion.Headers.TryAddWithoutValidation(nombre, entrada.Headers.GetValues(nombre)))
+                        peticion.Content.Headers.TryAddWithoutValidation(nombre, entrada.Headers.GetValues(nombre));
+                }
+
+                HttpListenerResponse salida = contexto.Response;
+                using (HttpResponseMessage respuesta = await servidor.SendAsync(peticion, CancellationToken.None))
+                {
+                    salida.StatusCode = (int)respuesta.StatusCode;
+                    foreach (var encabezado in respuesta.Headers)
+                        salida.AddHeader(encabezado.Key, string.Join(",", encabezado.Value));
+                    if (respuesta.Content == null)
+                        return;
+
+                    salida.ContentType = respuesta.Content.Headers.ContentType?.ToString();
+                    byte[] cuerpo = await respuesta.Content.ReadAsByteArrayAsync();
+                    salida.ContentLength64 = cuerpo.Length;
+                    await salida.OutputStream.WriteAsync(cuerpo, 0, cuerpo.Length);
+                }
+            });
+        }
+    }
+}
