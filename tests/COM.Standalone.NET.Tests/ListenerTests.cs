@@ -34,6 +34,11 @@ namespace COM.Standalone.NET.Tests
             _listener.Dispose();
         }
 
+        private static string[] ArchivosTemporales()
+        {
+            return Directory.GetFiles(Path.GetTempPath()).Where(f => Guid.TryParse(Path.GetFileName(f), out _)).ToArray();
+        }
+
         private HttpResponseMessage LaunchApp(string cuerpo, string origen = null, HttpMethod metodo = null)
         {
             var peticion = new HttpRequestMessage(metodo ?? HttpMethod.Post, string.Format("http://localhost:{0}/api/Impresiones/LaunchApp", _puerto))
@@ -50,7 +55,7 @@ namespace COM.Standalone.NET.Tests
         [Fact]
         public void UnaPeticionCifradaVuelveComoRespuestaDeLaPrevisualizacion()
         {
-            string[] antes = ImpresionesTests.ArchivosTemporales();
+            string[] antes = ArchivosTemporales();
             var peticion = new LaunchAppRequestEntity { File = new byte[] { 1 }, TipoImpresion = TipoImpresionEnum.IMPRESORAS_LOCALES, Name = "doc" };
 
             HttpResponseMessage respuesta = LaunchApp(Seguridad.Encriptar(JsonConvert.SerializeObject(peticion)));
@@ -59,7 +64,7 @@ namespace COM.Standalone.NET.Tests
             var entidad = JsonConvert.DeserializeObject<LaunchAppResponseEntity>(respuesta.Content.ReadAsStringAsync().Result);
             Assert.False(entidad.EjecucionExitosa);
             Assert.False(string.IsNullOrEmpty(entidad.Mensaje));
-            Assert.Empty(ImpresionesTests.ArchivosTemporales().Except(antes));
+            Assert.Empty(ArchivosTemporales().Except(antes));
         }
 
         [Fact]
