@@ -19,10 +19,11 @@ namespace COM.Standalone.NET.Common.Libraries.Tools
         /// <param name="esperar">Indica si se espera a que el programa termine</param>
         public static void EjecutarEXE(string exe, string argumentos, bool esperar)
         {
-            ProcessStartInfo inicio = new ProcessStartInfo(Path.Combine(Directory.GetCurrentDirectory(), exe), argumentos)
+            string carpeta = Directory.GetCurrentDirectory();
+            ProcessStartInfo inicio = new ProcessStartInfo(Path.Combine(carpeta, exe), argumentos)
             {
                 UseShellExecute = false,
-                WorkingDirectory = Directory.GetCurrentDirectory()
+                WorkingDirectory = carpeta
             };
             using (Process proceso = Process.Start(inicio))
             {
