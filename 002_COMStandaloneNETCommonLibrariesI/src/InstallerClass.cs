@@ -195,9 +195,6 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
         {
             List<string> commands = new List<string>();
 
-            commands.Add("reg add \"HKLM\\SOFTWARE\\Microsoft\\.NETFramework\\Windows Presentation Foundation\\XPSAllowedTypes\" /v \"DisableDec2022Patch\" /t REG_SZ /d \"*\" /reg:64");
-            commands.Add("reg add \"HKLM\\SOFTWARE\\Wow6432Node\\Microsoft\\.NETFramework\\Windows Presentation Foundation\\XPSAllowedTypes\" /v \"DisableDec2022Patch\" /t REG_SZ /d \"*\" /reg:64");
-
             foreach (var appitem in commands)
             {
                 Process procapp = new Process();
@@ -221,8 +218,8 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
         {
             List<string> commands = new List<string>();
 
-            commands.Add("reg delete \"HKLM\\SOFTWARE\\Microsoft\\.NETFramework\\Windows Presentation Foundation\\XPSAllowedTypes\" /reg:64 /f");
-            commands.Add("reg delete \"HKLM\\SOFTWARE\\Wow6432Node\\Microsoft\\.NETFramework\\Windows Presentation Foundation\\XPSAllowedTypes\" /reg:64 /f");
+            commands.Add("reg delete \"HKLM\\SOFTWARE\\Microsoft\\.NETFramework\\Windows Presentation Foundation\\XPSAllowedTypes\" /v \"DisableDec2022Patch\" /reg:64 /f");
+            commands.Add("reg delete \"HKLM\\SOFTWARE\\Wow6432Node\\Microsoft\\.NETFramework\\Windows Presentation Foundation\\XPSAllowedTypes\" /v \"DisableDec2022Patch\" /reg:64 /f");
 
             foreach (var appitem in commands)
             {
@@ -277,7 +274,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
                 string[] files = File.ReadAllLines(String.Format("{0}\\{1}", path, "ProviderFiles.rem"));
                 foreach (string file in files)
                 {
-                    var itemvalue = file.Split('-');
+                    var itemvalue = file.Split(new[] { '-' }, 2);
                     if (!itemvalue[0].Equals("dir"))
                     {
                         File.Delete(String.Format("{0}\\{1}", path, file));
