@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using Autofac;
 using Autofac.Integration.Owin;
+using Autofac.Integration.WebApi;
 using Microsoft.AspNetCore.Cors.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using Owin;
@@ -54,6 +55,8 @@ public class Startup
         appBuilder.UseAutofacMiddleware(container);
 
         var config = new HttpConfiguration();
+        // Web API builds the registered types, controllers among them, from the container.
+        config.DependencyResolver = new AutofacWebApiDependencyResolver(container);
 
         config.Routes.MapHttpRoute(
             "DefaultApi",

@@ -1,9 +1,13 @@
-// Stand-in for Autofac.Owin and Microsoft.AspNet.WebApi.Owin: a lifetime scope of the container for
-// each request, and Web API's own HttpServer serving the requests that reach it.
+// Stand-in for Autofac.Owin, Autofac.WebApi2 and Microsoft.AspNet.WebApi.Owin: a lifetime scope of
+// the container for each request, Web API resolving its services from the container, and Web API's
+// own HttpServer serving the requests that reach it.
+using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Web.Http;
+using System.Web.Http.Dependencies;
 using Autofac;
 using Owin;
 
@@ -29,6 +33,45 @@ namespace Autofac.Integration.Owin
                     await siguiente();
                 }
             });
+        }
+    }
+}
+
+namespace Autofac.Integration.WebApi
+{
+    /// <summary>
+    /// Resuelve los servicios de Web API desde un alcance del contenedor; cada petición abre uno propio
+    /// </summary>
+    public class AutofacWebApiDependencyResolver : IDependencyResolver
+    {
+        private readonly ILifetimeScope _alcance;
+
+        public AutofacWebApiDependencyResolver(ILifetimeScope alcance)
+        {
+            _alcance = alcance;
+        }
+
+        /// <summary>
+        /// Null cuando el tipo no está registrado, para que Web API use el suyo
+        /// </summary>
+        public object GetService(Type serviceType)
+        {
+            return _alcance.ResolveOptional(serviceType);
+        }
+
+        public IEnumerable<object> GetServices(Type serviceType)
+        {
+            return (IEnumerable<object>)_alcance.Resolve(typeof(IEnumerable<>).MakeGenericType(serviceType));
+        }
+
+        public IDependencyScope BeginScope()
+        {
+            return new AutofacWebApiDependencyResolver(_alcance.BeginLifetimeScope());
+        }
+
+        public void Dispose()
+        {
+            _alcance.Dispose();
         }
     }
 }
