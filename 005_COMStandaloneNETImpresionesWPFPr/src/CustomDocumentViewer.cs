@@ -5,7 +5,7 @@ using static COM.Standalone.NET.Impresiones.Libraries.Business.Util;
 namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
 {
     /// <summary>
-    /// Document viewer whose own print button disables itself once pressed.
+    /// Document viewer whose own print button disables itself while its print dialog is open.
     /// </summary>
     public class CustomDocumentViewer : DocumentViewer
     {
@@ -16,6 +16,10 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
             FindChild<Button>(this, "PrintButton").IsEnabled = false;
 
             base.OnPrintCommand();
+
+            // Enabled again once the dialog closes, so a cancelled or failed print can be retried;
+            // while a job runs, the viewer's print command keeps the button disabled.
+            FindChild<Button>(this, "PrintButton").IsEnabled = true;
         }
     }
 }
