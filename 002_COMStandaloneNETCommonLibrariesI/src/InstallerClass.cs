@@ -193,6 +193,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
 
         public override void Install(IDictionary stateSaver)
         {
+            //Sin comandos de registro: la corrección de seguridad de XPS de diciembre de 2022 queda activa.
             List<string> commands = new List<string>();
 
             foreach (var appitem in commands)
