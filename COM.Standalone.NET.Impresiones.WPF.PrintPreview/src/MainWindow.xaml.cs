@@ -149,7 +149,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                     Mensaje = string.Format(MENSAJE_FLUJO_CON_EXCEPCION, loadedEx.Message)
                 });
 
-                RegisterLogFile($"Window_Loaded MainWindow => " + loadedEx.ToString() + " (Stack Trace)=> " + loadedEx.StackTrace.ToString(), LogTypeMessagesEnum.Error);
+                RegisterLogFile("Window_Loaded MainWindow => " + loadedEx.ToString() + " (Stack Trace)=> " + loadedEx.StackTrace, LogTypeMessagesEnum.Error);
 
                 // Rethrown after the failure response is written, so the caller's result is
                 // already set when the app stops.
@@ -175,11 +175,11 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                         this.Cursor = System.Windows.Input.Cursors.Wait;
                         impresora = cbImpresoras.Text;
 
-                        var x = cbImpresoras.SelectedValue.ToString();
+                        var idSeleccionado = cbImpresoras.SelectedValue.ToString();
                         // Treats the Id as key=value pairs, e.g. "{solicitudId=12, docuImpre=3}"
                         // gives idSolicitud 12 and docuImpre 3. The split expects an even number
                         // of parts, or i + 1 runs past the end.
-                        var solImpParams = x.Replace("{", "").Replace("}", "").Split(new[] { ',', '=' });
+                        var solImpParams = idSeleccionado.Replace("{", "").Replace("}", "").Split(new[] { ',', '=' });
 
                         int docuImpre = 0, idSolicitud = 0;
                         for (int i = 0; i < solImpParams.Length; i += 2)
@@ -199,18 +199,18 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
 
                         try
                         {
-                            RegisterLogFile("Parametros de impresión => " + cbImpresoras.SelectedValue.ToString() + " impresora: " + cbImpresoras.Text);
+                            RegisterLogFile("Parametros de impresión => " + idSeleccionado + " impresora: " + impresora);
 
-                            var imprimirSolicitudRespuesta = Proxy<VenalResponseEntity, ImpresoraEntityIN>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"].ToString(), new ImpresoraEntityIN()
+                            var imprimirSolicitudRespuesta = Proxy<VenalResponseEntity, ImpresoraEntityIN>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"], new ImpresoraEntityIN()
                             {
-                                id = cbImpresoras.SelectedValue.ToString(),
+                                id = idSeleccionado,
                                 impresora = cbImpresoras.Text,
                                 idDocuImpre = docuImpre,
                                 idSolicitud = idSolicitud
                             }, Seguridad.GetBearerToken());
                             // The service returns an encrypted string; once decrypted it is JSON
                             // holding the PDF bytes and the page layout.
-                            CadenaImpresion cadenaResponse = JsonConvert.DeserializeObject<CadenaImpresion>(Seguridad.DesEncriptar(imprimirSolicitudRespuesta.cadenaImpresion.ToString()));
+                            CadenaImpresion cadenaResponse = JsonConvert.DeserializeObject<CadenaImpresion>(Seguridad.DesEncriptar(imprimirSolicitudRespuesta.cadenaImpresion));
 
                             // Replaced so PrintGemBox uses the fetched orientation. Name is not
                             // set here, so the print job has no document name.
@@ -223,7 +223,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                             };
 
                             using (PdfDocument pdfDocument = PdfDocument.Load(new MemoryStream(cadenaResponse.File)))
-                                PrintGemBox(pdfDocument, cbImpresoras.Text, true);
+                                PrintGemBox(pdfDocument, impresora, true);
                         }
                         catch (WebException webEx)
                         {
@@ -235,7 +235,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                                 {
                                     var responseResult = reader.ReadToEnd();
                                     var errorResponse = JsonConvert.DeserializeObject<VenalResponseEntityError>(responseResult);
-                                    RegisterLogFile($"Consumiendo API Service-RUNT => " + errorResponse.descripcionRespuesta, LogTypeMessagesEnum.Error);
+                                    RegisterLogFile("Consumiendo API Service-RUNT => " + errorResponse.descripcionRespuesta, LogTypeMessagesEnum.Error);
                                     MessageBox.Show(errorResponse.descripcionRespuesta, "Atención");
                                     WriteAppResponse(new PreviewResponseEntity()
                                     {
@@ -250,7 +250,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                             }
                             else
                             {
-                                RegisterLogFile($"Consumiendo API Service-RUNT => " + webEx.ToString() + " (Stack Trace)=> " + webEx.StackTrace.ToString(), LogTypeMessagesEnum.Error);
+                                RegisterLogFile("Consumiendo API Service-RUNT => " + webEx.ToString() + " (Stack Trace)=> " + webEx.StackTrace, LogTypeMessagesEnum.Error);
                                 MessageBox.Show(webEx.Message, "Atención");
                                 WriteAppResponse(new PreviewResponseEntity()
                                 {
@@ -277,7 +277,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                         {
                             case TipoImpresionEnum.IMPRESORAS_SUGERIDAS:
                                 impresora = cbImpresoras.Text;
-                                Proxy<string, ImpresoraEntityOUT>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"].ToString(), new ImpresoraEntityOUT()
+                                Proxy<string, ImpresoraEntityOUT>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"], new ImpresoraEntityOUT()
                                 {
                                     Id = cbImpresoras.SelectedValue.ToString(),
                                     Impresora = impresora
@@ -286,7 +286,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                             default:
                                 // For TODOS_LOS_PERMISOS and IMPRESORAS_LOCALES the first printer passed in at
                                 // launch is sent. If that list is null this throws after printing.
-                                Proxy<string, ImpresoraEntityOUT>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"].ToString(), _previewEntity.Impresoras.FirstOrDefault(), Seguridad.GetBearerToken());
+                                Proxy<string, ImpresoraEntityOUT>.GetByParam(ConfigurationManager.AppSettings["Service-RUNT"], _previewEntity.Impresoras.FirstOrDefault(), Seguridad.GetBearerToken());
                                 break;
                         }
                         break;
@@ -307,7 +307,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                     Mensaje = string.Format(MENSAJE_FLUJO_CON_EXCEPCION, btnAccionEx.Message)
                 });
 
-                RegisterLogFile($"btnAccion_Click MainWindow => " + btnAccionEx.ToString() + " (Stack Trace)=> " + btnAccionEx.StackTrace.ToString(), LogTypeMessagesEnum.Error);
+                RegisterLogFile("btnAccion_Click MainWindow => " + btnAccionEx.ToString() + " (Stack Trace)=> " + btnAccionEx.StackTrace, LogTypeMessagesEnum.Error);
             }
             finally
             {
@@ -334,9 +334,9 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                     dvwPDFViewer.Document = _xpsDocument.GetFixedDocumentSequence();
                 }
             }
-            catch (Exception vieverEx)
+            catch (Exception viewerEx)
             {
-                RegisterLogFile($"LoadDocumentViewer MainWindow => " + vieverEx.ToString() + " (Stack Trace)=> " + vieverEx.StackTrace.ToString(), LogTypeMessagesEnum.Error);
+                RegisterLogFile("LoadDocumentViewer MainWindow => " + viewerEx.ToString() + " (Stack Trace)=> " + viewerEx.StackTrace, LogTypeMessagesEnum.Error);
             }
             finally
             {
@@ -347,13 +347,11 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
         {
             //Retrieve the installed printer names from the PrinterSettings object
             //and add them to the combo box.
-            string printer;
             for (int i = 0; i < System.Drawing.Printing.PrinterSettings.InstalledPrinters.Count; i++)
             {
-                printer = System.Drawing.Printing.PrinterSettings.InstalledPrinters[i];
                 cbImpresoras.Items.Add(new ImpresoraEntityOUT()
                 {
-                    Impresora = printer
+                    Impresora = System.Drawing.Printing.PrinterSettings.InstalledPrinters[i]
                 });
             }
         }
@@ -376,7 +374,7 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
                 if (_previewEntity.Orientation.Equals(OrientationEnum.Landscape))
                 {
                     // Rotate is set, not added, so a page's existing rotation is replaced.
-                    page.Rotate = 90 + 180;
+                    page.Rotate = 270;
                 }
             }
 
