@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 
 namespace COM.Standalone.NET.Common.Libraries.Installer
 {
-    [RunInstallerAttribute(true)]
+    [RunInstaller(true)]
     public class InstallerClass : System.Configuration.Install.Installer
     {
         private const string _BATFILENAME = "COM.Standalone.ImpresionRunt.bat";
@@ -32,7 +32,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
             }
         }
 
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         public InstallerClass()
             : base()
@@ -66,9 +66,9 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
                 //Obtencion de permisos de ejecución de acorde a directorio y llaves de registro.
                 ProcesosSO.GrantAccessDirectory(path);
                 //Creacion de archivo BAT de inicio.
-                if (!File.Exists(String.Format("{0}\\{1}", path, _BATFILENAME)))
+                if (!File.Exists(fileName))
                 {
-                    using (StreamWriter w = File.AppendText(String.Format("{0}\\{1}", path, _BATFILENAME)))
+                    using (StreamWriter w = File.AppendText(fileName))
                     {
                         //start /d "C:\Tool" ToolApp.exe
                         w.Write(String.Format(" start /d \"{0}\" {1}", path, _EXEFILENAME));
@@ -77,9 +77,9 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
                     }
                 }
 
-                if (!File.Exists(String.Format("{0}\\{1}", path, _BATFILENAMEVERSIONCHECKER)))
+                if (!File.Exists(fileNameVersionChecker))
                 {
-                    using (StreamWriter w = File.AppendText(String.Format("{0}\\{1}", path, _BATFILENAMEVERSIONCHECKER)))
+                    using (StreamWriter w = File.AppendText(fileNameVersionChecker))
                     {
                         //start /d "C:\Tool" ToolApp.exe
                         w.Write(String.Format(" start /d \"{0}\" {1}", path, _EXEFILENAMEVERSIONCHECKER));
@@ -110,7 +110,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
                 GrantProviders(grantsConfiguration);
 
                 //Obtencion del proveedor ingresado por el USUARIO.
-                string selecteProvider = this.SelectedProvider;
+                string selectedProvider = this.SelectedProvider;
 
                 //Creacion de archivo de configuracion restante, acorde a proveedor seleccionado por el USUARIO.
                 using (StreamWriter w = File.AppendText(String.Format("{0}\\{1}", path, "ProviderFiles.rem")))
@@ -125,46 +125,40 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
                         }
                     }
 
-                    if (!selecteProvider.Equals("0"))
+                    if (!selectedProvider.Equals("0"))
                     {
                         //Copiar https
                         string httpscontents = File.ReadAllText(String.Format("{0}\\{1}", pathToTmp, "https-config.xml"));
-                        httpscontents = httpscontents.Replace("#ProviderID#", selecteProvider);
+                        httpscontents = httpscontents.Replace("#ProviderID#", selectedProvider);
                         File.WriteAllText(String.Format("{0}\\{1}", path, "https-config.xml"), httpscontents);
 
                         string[] dirs = Directory.GetDirectories(pathToTmp);
-                        foreach (string r in dirs)
+                        foreach (string providerPath in dirs)
                         {
-                            DirectoryInfo directory = new DirectoryInfo(r);
-                            string provid = new DirectoryInfo(r).Name.Split(' ')[0];
-                            if (provid.Equals(selecteProvider))
+                            DirectoryInfo directory = new DirectoryInfo(providerPath);
+                            string providerId = directory.Name.Split(' ')[0];
+                            if (providerId.Equals(selectedProvider))
                             {
                                 //Copia todos los archivos del directorio del proveedor seleccioado en el archivo 'ProviderFiles.rem'
-                                DirectoryInfo directoryproviders = new DirectoryInfo(r);
-
-                                DirectoryInfo[] dirproviders = directoryproviders.GetDirectories();
-                                foreach (DirectoryInfo fileprioviders in dirproviders)
+                                foreach (DirectoryInfo providerDirectory in directory.GetDirectories())
                                 {
-                                    Directory.CreateDirectory(path + "\\" + fileprioviders.Name);
-                                    w.WriteLine("dir-" + fileprioviders.Name);
-                                    FileInfo[] files = fileprioviders.GetFiles();
-                                    foreach (FileInfo filex in files)
+                                    Directory.CreateDirectory(path + "\\" + providerDirectory.Name);
+                                    w.WriteLine("dir-" + providerDirectory.Name);
+                                    foreach (FileInfo providerFile in providerDirectory.GetFiles())
                                     {
-                                        if (!File.Exists(path + "\\" + fileprioviders.Name + "\\" + filex.Name))
+                                        if (!File.Exists(path + "\\" + providerDirectory.Name + "\\" + providerFile.Name))
                                         {
-                                            File.Copy(filex.FullName, path + "\\" + fileprioviders.Name + "\\" + filex.Name, true);
+                                            File.Copy(providerFile.FullName, path + "\\" + providerDirectory.Name + "\\" + providerFile.Name, true);
                                         }
                                     }
                                     
-                                    DirectoryInfo[] childdirectory = fileprioviders.GetDirectories();
-                                    foreach (DirectoryInfo filey in childdirectory)
+                                    foreach (DirectoryInfo childDirectory in providerDirectory.GetDirectories())
                                     {
-                                        Directory.Move(filey.FullName, path + "\\" + fileprioviders.Name + "\\" + filey.Name);
+                                        Directory.Move(childDirectory.FullName, path + "\\" + providerDirectory.Name + "\\" + childDirectory.Name);
                                     }
                                 }
 
-                                FileInfo[] filesx = directory.GetFiles();
-                                foreach (FileInfo file in filesx)
+                                foreach (FileInfo file in directory.GetFiles())
                                 {
                                     if (!File.Exists(path + "\\" + file.Name))
                                     {
@@ -177,8 +171,8 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
                     }
 
                     //Eliminacion de todos los archivos temporales creados.
-                    Directory.Delete(String.Format("{0}\\{1}", path, "tmp"), true);
-                    File.Delete(String.Format("{0}\\{1}", path, "Libraries.zip"));
+                    Directory.Delete(pathToTmp, true);
+                    File.Delete(zipFileName);
 
                     w.Flush();
                     w.Close();
@@ -186,7 +180,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
             }
             catch (Exception exception)
             {
-                LogControl.RegisterLogFile("(Excepcion en el Instalador - ERROR)=> " + exception.ToString() + " (Stack Trace)=> " + exception.StackTrace.ToString(), LogControl.LogTypeMessagesEnum.Error);//Log de error
+                LogControl.RegisterLogFile("(Excepcion en el Instalador - ERROR)=> " + exception.ToString() + " (Stack Trace)=> " + exception.StackTrace, LogControl.LogTypeMessagesEnum.Error);//Log de error
                 throw;
             }
         }
@@ -215,7 +209,7 @@ namespace COM.Standalone.NET.Common.Libraries.Installer
             base.Install(stateSaver);
         }
 
-        public override void Uninstall(System.Collections.IDictionary savedState)
+        public override void Uninstall(IDictionary savedState)
         {
             List<string> commands = new List<string>();
 
