@@ -41,11 +41,11 @@ public class Startup
                 var dependencyAssembly = Assembly.LoadFrom(Directory.GetCurrentDirectory() + @"//" + value);
                 // Type name is the file name minus every "dll" plus the class, e.g. "Svc.dll" and
                 // "Repo" give "Svc.Repo".
-                var dependencyClasses = dependencyAssembly.GetType(value.Replace("dll", "") + name[1]);
+                var dependencyClass = dependencyAssembly.GetType(value.Replace("dll", "") + name[1]);
 
                 // Registers the type through its parameterless constructor; a missing type fails
                 // here.
-                builder.RegisterType(dependencyClasses!).UsingConstructor();
+                builder.RegisterType(dependencyClass!).UsingConstructor();
             }
         }
 

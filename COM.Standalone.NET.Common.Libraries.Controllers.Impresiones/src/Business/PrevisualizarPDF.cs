@@ -54,7 +54,7 @@ namespace COM.Standalone.NET.Common.Libraries.Controllers.Impresiones.Business
                 // Keeps EjecucionExitosa false, unless the failure came after the response was
                 // read back.
                 respuesta.Mensaje = e.Message;
-                RegisterLogFile("LaunchApp PrevisualizarPDF => " + e.ToString() + " (Stack Trace)=> " + e.StackTrace.ToString(), LogTypeMessagesEnum.Error);
+                RegisterLogFile("LaunchApp PrevisualizarPDF => " + e.ToString() + " (Stack Trace)=> " + e.StackTrace, LogTypeMessagesEnum.Error);
             }
 
             // Runs after both success and failure, so no temporary file is left behind either way.
