@@ -13,13 +13,14 @@ namespace COM.Standalone.NET.Impresiones.WPF.PrintPreview
         {
             // Disabled before the base print call, so a second click during the print dialog
             // cannot start another job.
-            FindChild<Button>(this, "PrintButton").IsEnabled = false;
+            Button printButton = FindChild<Button>(this, "PrintButton");
+            printButton.IsEnabled = false;
 
             base.OnPrintCommand();
 
             // Enabled again once the dialog closes, so a cancelled or failed print can be retried;
             // while a job runs, the viewer's print command keeps the button disabled.
-            FindChild<Button>(this, "PrintButton").IsEnabled = true;
+            printButton.IsEnabled = true;
         }
     }
 }
